@@ -231,13 +231,13 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 					}
 					else if (oData.Servers[0].ServerState != ServerState.OffLine && oData.Servers[0].ServerState != ServerState.Failover)
 					{
-						oData.Servers[1].ClientRedirectionCount ++;
-						return oData.Servers[1].FQDN;
+						oData.Servers[0].ClientRedirectionCount ++;
+						return oData.Servers[0].FQDN;
 					}
 					else if (oData.Servers[1].ServerState != ServerState.OffLine && oData.Servers[1].ServerState != ServerState.Failover)
 					{
-						oData.Servers[0].ClientRedirectionCount ++;
-						return oData.Servers[0].FQDN;
+						oData.Servers[1].ClientRedirectionCount ++;
+						return oData.Servers[1].FQDN;
 					}
 					else
 					{

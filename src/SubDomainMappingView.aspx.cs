@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
-using System.Windows.Forms;
 
 namespace Calranex.UnityConnection.ClientWebRedirector
 {
@@ -43,19 +42,19 @@ namespace Calranex.UnityConnection.ClientWebRedirector
         protected void ButtonUpdateData_Click(object sender, EventArgs e)
         {
             if (String.IsNullOrEmpty(textOldSubDomain.Text)) {
-                MessageBox.Show("You must provide a subdomain name");
+                ShowMessage("You must provide a subdomain name");
                 return;
             }
             if (String.IsNullOrEmpty(textNewSubDomain.Text)) {
-                MessageBox.Show("You must provide a replacement sub domain");
+                ShowMessage("You must provide a replacement sub domain");
                 return;
             }
             if (!textOldSubDomain.Text.All(char.IsLetterOrDigit)) {
-                MessageBox.Show("Only letters and digits are allowed for sub domain names");
+                ShowMessage("Only letters and digits are allowed for sub domain names");
                 return;                
             }
             if (!textNewSubDomain.Text.All(char.IsLetterOrDigit)) {
-                MessageBox.Show("Only letters and digits are allowed for replacement sub domain names");
+                ShowMessage("Only letters and digits are allowed for replacement sub domain names");
                 return;
             }
 
@@ -64,7 +63,13 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 return;
             }
 
-            MessageBox.Show("Failed adding name remapping");
+            ShowMessage("Failed adding name remapping");
+        }
+
+        //a web server has no desktop: show the message as an alert in the user's browser
+        private void ShowMessage(string message)
+        {
+            ClientScript.RegisterStartupScript(GetType(), "message", "alert(" + HttpUtility.JavaScriptStringEncode(message, true) + ");", true);
         }
 
         protected void buttonDeleteSelected_Click(object sender, EventArgs e)

@@ -47,8 +47,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 lPathToMdbFile = Directory.GetParent(Application.ExecutablePath).ToString();
 
             // if last character not a "\" add one
-            if (!lPathToMdbFile.EndsWith("\\"))
-                lPathToMdbFile = lPathToMdbFile + "\\";
+            if (!lPathToMdbFile.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                lPathToMdbFile = lPathToMdbFile + Path.DirectorySeparatorChar;
 
             Log.Info("Looking for MDB file at:" + lPathToMdbFile + "settings.mdb");
                 
@@ -164,11 +164,13 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                         Debugger.Break();
                     }
                     Log.Error("(error) adding new sub domain map in Access database in AddSubDomainMapping on SettingsAccessDatabaseFunctions:" + eError.Message);
+                    Monitor.Exit(_lockObject);
                     return false;
 
                 }
 
                 // in case exception not triggered
+                Monitor.Exit(_lockObject);
                 return true;
             }
         }
@@ -208,11 +210,13 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                         Debugger.Break();
                     }
                     Log.Error("(error) adding new sub domain map in Access database in AddSubDomainMapping on SettingsAccessDatabaseFunctions:" + eError.Message);
+                    Monitor.Exit(_lockObject);
                     return false;
 
                 }
 
                 // all ok return
+                Monitor.Exit(_lockObject);
                 return true;
             }
         }

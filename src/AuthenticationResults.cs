@@ -1,0 +1,4 @@
+namespace Calranex.UnityConnection.ClientWebRedirector
+{
+	public enum AuthenticationResults { Authenticated, AccountLocked, PasswordInvalid }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Calranex.UnityConnection.ClientWebRedirector.Global" Language="C#" %>

@@ -1,0 +1,4 @@
+namespace Calranex.UnityConnection.ClientWebRedirector
+{
+	public enum ServerRole { Primary, Secondary, Unknown }
+}
