@@ -2,7 +2,7 @@ using System;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Windows.Forms;
 using Calranex.UnityConnection.ClientWebRedirector;
 using Xunit;
@@ -60,7 +60,11 @@ namespace ClientWebRedirector.Tests
 			Assert.Equal("https://webmail/inbox/", Db.ReplaceSubDomainMappingsInUrl("https://mail/inbox/"));
 			Assert.Equal("https://other/inbox/", Db.ReplaceSubDomainMappingsInUrl("https://other/inbox/"));
 			// the lock is released: a request on another thread can change the mappings at once
-			Assert.True(Task.Run(() => Db.RemoveSubDomainMapping("mail")).Wait(3000));
+			var removed = false;
+			var otherThread = new Thread(() => removed = Db.RemoveSubDomainMapping("mail"));
+			otherThread.Start();
+			otherThread.Join();
+			Assert.True(removed);
 			Assert.Empty(Db.GetSubDomainMappings());
 			Assert.Equal("https://mail/inbox/", Db.ReplaceSubDomainMappingsInUrl("https://mail/inbox/"));
 		}

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -95,7 +96,7 @@ namespace ClientWebRedirector.Tests
 			var admin = SignedInAdmin();
 			Assert.Matches("Version: <span[^>]*>\\d+\\.\\d+\\.\\d+\\.\\d+<", admin.Html);
 			Assert.Contains("ClientWebRedirector.log</span>", admin.Html);
-			Assert.Contains("(none)</span>", admin.Html);
+			Assert.Contains(">" + IPGlobalProperties.GetIPGlobalProperties().DomainName + "</span>", admin.Html);
 			foreach (var checkBox in new[] { "CheckBoxEnableDebug", "CheckBoxUseHostIpAddress", "CheckBoxEnableSmartCacheRouting" })
 			{
 				var input = "type=\"checkbox\" name=\"ctl00$MainContent2$" + checkBox + "\" checked=\"checked\"";

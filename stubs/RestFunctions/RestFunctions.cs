@@ -34,16 +34,6 @@ namespace Calranex.UnityConnection.RestFunctions
 		public string ErrorText = "";
 		public List<string> SetCookieStrings;
 
-		// the XML body, or null if there is none
-		internal XElement Xml
-		{
-			get
-			{
-				try { return XElement.Parse(ResponseText); }
-				catch (Exception) { return null; }
-			}
-		}
-
 		public override string ToString()
 		{
 			return string.Format("URL={0}, Success={1}, StatusCode={2}, Error={3}", Url, Success, StatusCode, ErrorText);
@@ -91,8 +81,9 @@ namespace Calranex.UnityConnection.RestFunctions
 			LoginName = pLoginName;
 			LoginPw = pLoginPw;
 			DebugMode = pDebugMode;
-			var res = GetHttpResponse("https://" + pServerName + "/vmrest/locations/local", MethodType.Get, "", false, null, false, true);
-			var location = res.Success && res.Xml != null ? res.Xml.Element("ObjectId") : null;
+			XElement xml;
+			var res = GetXml("locations/local", out xml);
+			var location = xml == null ? null : xml.Element("ObjectId");
 			if (location == null)
 				throw new UnauthorizedAccessException("Login failed to Connection server " + pServerName + ": " + res);
 			PrimaryLocationObjectId = location.Value;
@@ -172,11 +163,15 @@ namespace Calranex.UnityConnection.RestFunctions
 		internal WebCallResult GetXml(string pPath, out XElement pXml)
 		{
 			var res = GetHttpResponse("https://" + ServerName + "/vmrest/" + pPath, MethodType.Get, "", false, null, false, true);
-			pXml = res.Success ? res.Xml : null;
-			if (res.Success && pXml == null)
+			pXml = null;
+			try
+			{
+				if (res.Success) pXml = XElement.Parse(res.ResponseText);
+			}
+			catch (Exception ex)
 			{
 				res.Success = false;
-				res.ErrorText = "No XML returned";
+				res.ErrorText = "No XML returned: " + ex.Message;
 			}
 			return res;
 		}
