@@ -16,7 +16,7 @@ namespace System.Data.OleDb
 		public OleDbException(string pMessage, Exception pInner) : base(pMessage, pInner) { }
 	}
 
-	public class OleDbConnection : IDisposable
+	public class OleDbConnection
 	{
 		internal DbConnection Inner;
 
@@ -46,11 +46,6 @@ namespace System.Data.OleDb
 		{
 			if (Inner != null)
 				Inner.Close();
-		}
-
-		public void Dispose()
-		{
-			Close();
 		}
 	}
 
