@@ -8,6 +8,11 @@ namespace Calranex.UnityConnection.ClientWebRedirector
     {
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (!Request.IsSecureConnection) {
+                string httpsLink = Request.Url.ToString().Replace("http:", "https:");
+                Response.Redirect(httpsLink, true);
+            }
+
             if (Session["AdminLoginServerId"] == null || Session["AdminLoginUser"] == null) {
                 Response.Redirect("~/AdminLogin.aspx", true);                
                 return;

@@ -224,32 +224,36 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			{
 				if (oData.Servers.Any(oServer => oServer.ServerName.Equals(pServerName, StringComparison.InvariantCultureIgnoreCase)))
 				{
-					if (oData.Servers.Count == 1)
+					// one redirection at a time per cluster, so that no count is lost to another request
+					lock (oData)
 					{
-						oData.Servers[0].ClientRedirectionCount ++;
-						return oRetServer;
-					}
-					else if (oData.Servers[0].ServerState != ServerState.OffLine && oData.Servers[0].ServerState != ServerState.Failover)
-					{
-						oData.Servers[0].ClientRedirectionCount ++;
-						return oData.Servers[0].FQDN;
-					}
-					else if (oData.Servers[1].ServerState != ServerState.OffLine && oData.Servers[1].ServerState != ServerState.Failover)
-					{
-						oData.Servers[1].ClientRedirectionCount ++;
-						return oData.Servers[1].FQDN;
-					}
-					else
-					{
-						if (oData.Servers[0].ClientRedirectionCount < oData.Servers[1].ClientRedirectionCount)
+						if (oData.Servers.Count == 1)
+						{
+							oData.Servers[0].ClientRedirectionCount ++;
+							return oRetServer;
+						}
+						else if (oData.Servers[0].ServerState != ServerState.OffLine && oData.Servers[0].ServerState != ServerState.Failover)
 						{
 							oData.Servers[0].ClientRedirectionCount ++;
 							return oData.Servers[0].FQDN;
 						}
-						else
+						else if (oData.Servers[1].ServerState != ServerState.OffLine && oData.Servers[1].ServerState != ServerState.Failover)
 						{
 							oData.Servers[1].ClientRedirectionCount ++;
 							return oData.Servers[1].FQDN;
+						}
+						else
+						{
+							if (oData.Servers[0].ClientRedirectionCount < oData.Servers[1].ClientRedirectionCount)
+							{
+								oData.Servers[0].ClientRedirectionCount ++;
+								return oData.Servers[0].FQDN;
+							}
+							else
+							{
+								oData.Servers[1].ClientRedirectionCount ++;
+								return oData.Servers[1].FQDN;
+							}
 						}
 					}
 				}
@@ -264,10 +268,12 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 		public bool RebuildClusterMap(ConnectionServerRest pCxnServer)
 		{
 			Log.Debug("Entering RebuildClusterMap on ClusterFunctions.cs");
-			_clusterMap = new List<ClusterData>();
+			// built aside and put in place whole, so that the timers and requests reading the map never see it part-filled
+			List<ClusterData> oClusterMap = new List<ClusterData>();
 			if (pCxnServer == null)
 			{
 				Log.Error("Null Connection server passed to RebuildClusterMap on ClusterFunctions.cs");
+				_clusterMap = oClusterMap;
 				return false;
 			}
 			Log.Debug("Entering RebuildClusterMap on ClusterFunctions.cs with reference server:" + pCxnServer);
@@ -275,16 +281,18 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			if (oCusterHeads.Count == 0)
 			{
 				Log.Info("No cluster servers found off the provided reference Connection server in RebuildClusterMap:");
+				_clusterMap = oClusterMap;
 				return false;
 			}
 			bool oRet = true;
 			foreach (string oServer in oCusterHeads)
 			{
-				if (!UpdateClusterNode(oServer, pCxnServer.LoginName, pCxnServer.LoginPw))
+				if (!UpdateClusterNode(oServer, pCxnServer.LoginName, pCxnServer.LoginPw, oClusterMap))
 				{
 					oRet = false;
 				}
 			}
+			_clusterMap = oClusterMap;
 			return oRet;
 		}
 
@@ -388,6 +396,10 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			{
 				Log.Error("Error pinging server in ClusterFunctions.cs:" + oFx);
 			}
+			finally
+			{
+				oPing.Dispose();
+			}
 			return false;
 		}
 
@@ -397,8 +409,9 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 		/// <param name="pServerName">Server to retrieve status on</param>
 		/// <param name="pLogin">Login username on that server</param>
 		/// <param name="pPassword">Login password</param>
+		/// <param name="pClusterMap">The cluster map being rebuilt</param>
 		/// <returns></returns>
-		private bool UpdateClusterNode(string pServerName, string pLogin, string pPassword)
+		private bool UpdateClusterNode(string pServerName, string pLogin, string pPassword, List<ClusterData> pClusterMap)
 		{
 			ConnectionServerRest oCxn;
 			Log.Debug("Entering UpdateClusterNode on ClusterFunctions.cs");
@@ -425,10 +438,11 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 				Log.Error("Failure fetching VMS Servers in UpdateClusterNode on ClusterFunctions.cs:" + oRes);
 				return false;
 			}
-			ClusterData oClusterServer = _clusterMap.FirstOrDefault(o => o.LocationObjectId == oCxn.PrimaryLocationObjectId); 
+			ClusterData oClusterServer = pClusterMap.FirstOrDefault(o => o.LocationObjectId == oCxn.PrimaryLocationObjectId); 
 			if (oClusterServer == null)
 			{
 				oClusterServer = new ClusterData(oCxn.PrimaryLocationObjectId);
+				pClusterMap.Add(oClusterServer);
 			}
 			else
 			{
@@ -442,7 +456,6 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 				oServer.FQDN = oVmsServer.HostName;
 				oClusterServer.AddServer(oServer);
 			}
-			_clusterMap.Add(oClusterServer);
 			return true;
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.NetworkInformation;
 using Calranex.UnityConnection.RestFunctions;
 
@@ -56,6 +57,11 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 					oCxnServer.ErrorEvents += CxnOnErrorEvents;
 					oCxnServer.DebugMode = pIsDebug;
 					oHasConnection = true;
+				}
+				catch (WebException oEx)
+				{
+					// the server can't be reached now: it stays in the database and is tried again at the next load
+					Log.Error("(error) Failed to reach Connection:" + oEx);
 				}
 				catch (Exception oEx)
 				{

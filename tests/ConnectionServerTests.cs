@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Calranex.UnityConnection.ClientWebRedirector;
 using Xunit;
 using ServerState = Calranex.UnityConnection.ClientWebRedirector.ServerState;
@@ -44,12 +45,14 @@ namespace ClientWebRedirector.Tests
 		}
 
 		[Fact]
-		public void LoadConnectionServers_DropsAStoredServerWhoseLoginFails()
+		public void LoadConnectionServers_DropsAStoredServerWhoseLoginFails_KeepsOneNotReached()
 		{
 			_referenceServers.AddServer("admin", "wrong", "127.0.0.4");
+			_referenceServers.AddServer("admin", AdminPw, "127.0.0.9");   // nothing answers there
 			Assert.True(_referenceServers.LoadConnectionServers());
 			Assert.Equal(new[] { "127.0.0.2" }, _referenceServers.GetReferenceServerList().Select(o => o.ServerName));
 			Assert.False(_test.Db.DoesServerExistInSettingDatabase("127.0.0.4"));
+			Assert.True(_test.Db.DoesServerExistInSettingDatabase("127.0.0.9"));
 			Assert.True(_test.Db.DoesServerExistInSettingDatabase("127.0.0.2"));
 		}
 
@@ -69,6 +72,12 @@ namespace ClientWebRedirector.Tests
 			Assert.Equal(ServerState.Normal, map["loc-cluster-1"].Servers[1].ServerState);
 			Assert.Equal("loc-cluster-1", map["loc-cluster-1"].Servers[1].LocationObjectId);
 			Assert.Contains("127.0.0.3</b>, role=Secondary, state=Normal", _clusters.ToString());
+
+			// a rebuild on a timer's thread never shows a reader an empty or part-built map
+			var rebuild = new Thread(() => _clusters.RebuildClusterMap(_referenceServers.GetFirstReferenceServer()));
+			rebuild.Start();
+			while (rebuild.IsAlive)
+				Assert.Equal(2, _clusters.GetClusterInfo().Count);
 		}
 
 		[Fact]

@@ -96,14 +96,22 @@ namespace ClientWebRedirector.Tests
 				var stored = (string)command.ExecuteScalar();
 				Assert.NotEqual("secret2", stored);
 				Assert.Equal("secret2", Db.Decrypt(stored));
+
+				Assert.True(Db.DoesServerExistInSettingDatabase("cxn1"));
+				Assert.False(Db.DoesServerExistInSettingDatabase("cxn1", true));
+				// removal takes the local Windows user's entry only
+				command.CommandText = "INSERT INTO Servers (ServerName, WindowsLoginName, RootLogin) VALUES ('cxn1', 'someone else', 0)";
+				command.ExecuteNonQuery();
+				Assert.True(Db.RemoveServerByName("cxn1"));
+				Assert.False(Db.DoesServerExistInSettingDatabase("cxn1"));
+				Assert.False(Db.RemoveServerByName("cxn1"));
+				Assert.Equal(new[] { "cxn1" }, Db.GetAllServers().Select(o => o.ServerName));
 			}
 
-			Assert.True(Db.DoesServerExistInSettingDatabase("cxn1"));
-			Assert.False(Db.DoesServerExistInSettingDatabase("cxn1", true));
-			Assert.True(Db.RemoveServerByName("cxn1"));
-			Assert.False(Db.DoesServerExistInSettingDatabase("cxn1"));
-			Assert.False(Db.RemoveServerByName("cxn1"));
-			Assert.Empty(Db.GetAllServers());
+			// a name with spaces around it is stored and updated trimmed
+			Db.AddServerLoginInfo(" cxn2 ", "admin", 443, "secret");
+			Assert.True(Db.GetServerLoginInfo("cxn2", false, out login, out port, out password));
+			Assert.Equal(new object[] { "admin", 443L, "secret" }, new object[] { login, port, password });
 		}
 
 		[Fact]

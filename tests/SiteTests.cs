@@ -119,6 +119,7 @@ namespace ClientWebRedirector.Tests
 		[Fact]
 		public void ReferenceServers_AreAddedAndRemoved()
 		{
+			Assert.Equal("https://127.0.0.1/AddServer.aspx", new Browser().Send("http://127.0.0.1/AddServer.aspx", null, false).Response.Headers.Location.ToString());
 			var admin = WithReferenceServer();
 			Assert.Contains("Failed to authenticate against Connection server:", AddServer(admin, "127.0.0.4", "wrong").Html);
 			Assert.Equal("/Admin.aspx", admin.Post("ButtonCancel").Url.AbsolutePath);

@@ -84,8 +84,11 @@ namespace Calranex.UnityConnection.RestFunctions
 			XElement xml;
 			var res = GetXml("locations/local", out xml);
 			var location = xml == null ? null : xml.Element("ObjectId");
-			if (location == null)
+			// a login the server refused, or no answer (unreachable, timed out, failing)
+			if (location == null && (res.StatusCode == 401 || res.StatusCode == 403))
 				throw new UnauthorizedAccessException("Login failed to Connection server " + pServerName + ": " + res);
+			if (location == null)
+				throw new WebException("Login failed to Connection server " + pServerName + ": " + res);
 			PrimaryLocationObjectId = location.Value;
 		}
 

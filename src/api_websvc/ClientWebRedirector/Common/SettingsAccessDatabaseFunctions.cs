@@ -267,6 +267,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
         {
             pNewSubDomain = "";
             Dictionary<string, string> lSubDomainMappings = GetSubDomainMappings();
+            if (lSubDomainMappings.ContainsKey(pOldSubDomain))
+                pNewSubDomain = lSubDomainMappings[pOldSubDomain];
             return lSubDomainMappings.ContainsKey(pOldSubDomain);
         }
 
@@ -314,8 +316,9 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                     {
                         lSubDomainMappings.Add(lReader[0].ToString(), lReader[1].ToString());
                     }
-                    lReader.Close();
                 }
+                if (lReader != null)
+                    lReader.Close();
             }
 
             return lSubDomainMappings;
@@ -396,7 +399,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 }
 
                 // add unique where clause
-                lCmd.Parameters.AddWithValue("@ServerName", pConnectionServerName);
+                lCmd.Parameters.AddWithValue("@ServerName", pConnectionServerName.Trim());
                 lCmd.Parameters.AddWithValue("@WindowsLoginName", Environment.UserName);
                 lCmd.Parameters.AddWithValue("@RootLogin", Convert.ToInt32(pIsRootLogin));
 
@@ -446,7 +449,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 return false;
 
             // if the server doesn't exist in the settings file just return false
-            if (!DoesServerExistInSettingDatabase(pConnectionServerName.Trim()))
+            if (!DoesServerExistInSettingDatabase(pConnectionServerName.Trim()) && !DoesServerExistInSettingDatabase(pConnectionServerName.Trim(), true))
                 return false;
 
             using (OleDbCommand lCmd = new OleDbCommand())
@@ -456,7 +459,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 lCmd.CommandType = CommandType.Text;
 
                 lCmd.Parameters.Add("@ServerName", OleDbType.BSTR, 64).Value = pConnectionServerName.Trim();
-                lCmd.CommandText = "DELETE FROM Servers WHERE ServerName=@ServerName";
+                lCmd.Parameters.Add("@WindowsLoginName", OleDbType.BSTR, 255).Value = Environment.UserName;
+                lCmd.CommandText = "DELETE FROM Servers WHERE ServerName=@ServerName AND WindowsLoginName=@WindowsLoginName";
 
                 // execute the delete command
                 try
@@ -527,6 +531,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
         /// <returns></returns>
         public bool GetServerLoginInfo(string pConnectionServerName, bool pIsRootLogin, out string pConnectionLoginName, out long pConnectionPort, out string pConnectionPassword)
         {
+            bool lWasFound = false;
+
             // initialize passed by reference variables
             pConnectionLoginName = "";
             pConnectionPort = 0;
@@ -575,6 +581,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 {
                     // read the first row - only want one
                     lReader.Read();
+                    lWasFound = true;
 
                     pConnectionLoginName = lReader["LoginName"].ToString();
                     pConnectionPassword = Decrypt(lReader["PWHash"].ToString());
@@ -589,7 +596,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
             }       // end using data command
 
             // had at least one matching result, maybe all info wiped clean
-            return true;
+            return lWasFound;
         }
 
         /// <summary>
@@ -611,6 +618,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                                        out string pHttpProxyLogin,
                                        out string pHttpProxyPw)
         {
+            bool lWasFound = false;
+
             // initialize passed by reference variables
             pConnectionLoginName = "";
             pConnectionPort = 0;
@@ -661,6 +670,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 {
                     // read the first row - only want one
                     lReader.Read();
+                    lWasFound = true;
 
                     pConnectionLoginName = lReader["LoginName"].ToString();
                     pConnectionPassword = Decrypt(lReader["PWHash"].ToString());
@@ -675,7 +685,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
             }       // end using data command
 
             // had at least one matching result, maybe all info wiped clean
-            return true;
+            return lWasFound;
         }
 
         /// <summary>
@@ -790,8 +800,11 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                     return false;
                 }
 
-                // check we found a match
-                return lReader != null && lReader.HasRows;
+                // check we found a match, then close the reader
+                bool lFound = lReader != null && lReader.HasRows;
+                if (lReader != null)
+                    lReader.Dispose();
+                return lFound;
             }
         }
 
@@ -1162,6 +1175,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 // position reader on first position and get the data
                 if (lReader == null || !lReader.Read())
                 {
+                    if (lReader != null)
+                        lReader.Dispose();
                     Log.Warn("(warning) no data returned in GetProperty: " + lQuery);
                     return lReturnObject;
                 }
@@ -1169,6 +1184,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 {
 
                     object lObject = lReader[0];
+                    lReader.Dispose();
 
                     // need to convert this back to its original value
                     if (lObject is T)
@@ -1221,8 +1237,6 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 lCmd.Connection = _settingsMdbConnection;
                 lCmd.CommandType = CommandType.Text;
 
-                string lQuery = lCmd.CommandText;
-
                 // need special type casting for strings
                 if (typeof(T) == typeof(string))
                 {
@@ -1234,6 +1248,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 }
 
                 lCmd.CommandText = string.Format("UPDATE {0} SET {1}=?", pTableName, pColumnName);
+                string lQuery = lCmd.CommandText;
 
                 // execute the update command
                 try
