@@ -1,4 +1,4 @@
-<%@ Page Title="Cluster View" Language="C#" MasterPageFile="~/SiteMaster2.master" AutoEventWireup="true" Inherits="Calranex.UnityConnection.ClientWebRedirector.ClusterView" %>
+<%@ Page Title="Cluster View" Language="C#" MasterPageFile="~/SiteMaster2.master" AutoEventWireup="true" CodeBehind="ClusterView.aspx.cs" Inherits="Calranex.UnityConnection.ClientWebRedirector.ClusterView" %>
 <asp:Content ContentPlaceHolderID="MainContent2" runat="server">
     <h2><asp:Label ID="LabelPageName" runat="server" Text="Cluster View" /></h2>
     <p><asp:Label ID="LabelClusterView" runat="server" /></p>
