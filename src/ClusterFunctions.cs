@@ -134,7 +134,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			return _clusterRebuildTimerMs;
 		}
 
-		private void SetClusterRebuildTimer(double pItnervalMs)
+		private void SetClusterRebuildTimer(double pIntervalMs)
 		{
 			if (_clusterRebuildTimer != null)
 			{
@@ -142,11 +142,11 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			}
 			_clusterRebuildTimer = new Timer();
 			_clusterRebuildTimer.Elapsed += OnClusterRebuildTimer;
-			_clusterRebuildTimer.Interval = pItnervalMs;
+			_clusterRebuildTimer.Interval = pIntervalMs;
 			_clusterRebuildTimer.Enabled = true;
 		}
 
-		private void SetClusterDataRefreshTimer(double pItnervalMs)
+		private void SetClusterDataRefreshTimer(double pIntervalMs)
 		{
 			if (_clusterDataRefreshTimer != null)
 			{
@@ -154,7 +154,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			}
 			_clusterDataRefreshTimer = new Timer();
 			_clusterDataRefreshTimer.Elapsed += OnClusterDataRefreshTimer;
-			_clusterDataRefreshTimer.Interval = pItnervalMs;
+			_clusterDataRefreshTimer.Interval = pIntervalMs;
 			_clusterDataRefreshTimer.Enabled = true;
 		}
 
@@ -277,15 +277,15 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 				return false;
 			}
 			Log.Debug("Entering RebuildClusterMap on ClusterFunctions.cs with reference server:" + pCxnServer);
-			List<string> oCusterHeads = GetClusterHeadsInSite(pCxnServer);
-			if (oCusterHeads.Count == 0)
+			List<string> oClusterHeads = GetClusterHeadsInSite(pCxnServer);
+			if (oClusterHeads.Count == 0)
 			{
 				Log.Info("No cluster servers found off the provided reference Connection server in RebuildClusterMap:");
 				_clusterMap = oClusterMap;
 				return false;
 			}
 			bool oRet = true;
-			foreach (string oServer in oCusterHeads)
+			foreach (string oServer in oClusterHeads)
 			{
 				if (!UpdateClusterNode(oServer, pCxnServer.LoginName, pCxnServer.LoginPw, oClusterMap))
 				{
@@ -392,9 +392,9 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 					return true;
 				}
 			}
-			catch (Exception oFx)
+			catch (Exception oEx)
 			{
-				Log.Error("Error pinging server in ClusterFunctions.cs:" + oFx);
+				Log.Error("Error pinging server in ClusterFunctions.cs:" + oEx);
 			}
 			finally
 			{

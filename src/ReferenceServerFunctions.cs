@@ -41,7 +41,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 			bool oHasConnection = false;
 			Log.Debug("Entering LoadConnectionServers on ReferenceServerFunctions.cs");
 			// Debug mode is the same for all settings
-			bool pIsDebug = Global.SettingsDbFunctions.GetProperty<bool>("Settings", "EnableDebug");
+			bool oIsDebug = Global.SettingsDbFunctions.GetProperty<bool>("Settings", "EnableDebug");
 
 			List<CxnServer> oList = Global.SettingsDbFunctions.GetAllServers();
 
@@ -55,7 +55,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 					_cxnList.Add(oCxnServer);
 					oCxnServer.DebugEvents += CxnOnDebugEvents;
 					oCxnServer.ErrorEvents += CxnOnErrorEvents;
-					oCxnServer.DebugMode = pIsDebug;
+					oCxnServer.DebugMode = oIsDebug;
 					oHasConnection = true;
 				}
 				catch (WebException oEx)

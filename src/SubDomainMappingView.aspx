@@ -6,7 +6,7 @@
     <p>
         <asp:Label ID="Label1" runat="server" Text="Sub domain:" /> <asp:TextBox ID="textOldSubDomain" runat="server" />
         <asp:Label ID="Label2" runat="server" Text="Replace with:" /> <asp:TextBox ID="textNewSubDomain" runat="server" />
-        <asp:Button ID="ButtonAddMapping" runat="server" Text="Add mapping" OnClick="ButtonUpdateData_Click" />
+        <asp:Button ID="ButtonAddMapping" runat="server" Text="Add mapping" OnClick="ButtonAddMapping_Click" />
     </p>
     <p><asp:Button ID="ButtonReturn" runat="server" Text="Return" OnClick="Return_Click" /></p>
 </asp:Content>

@@ -39,7 +39,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
             Response.Redirect("Admin.aspx", true);
         }
 
-        protected void ButtonUpdateData_Click(object sender, EventArgs e)
+        protected void ButtonAddMapping_Click(object sender, EventArgs e)
         {
             if (String.IsNullOrEmpty(textOldSubDomain.Text)) {
                 ShowMessage("You must provide a subdomain name");
@@ -81,8 +81,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 return;
             }
 
-            string subdomainReplacement = subDomainMappingList.SelectedValue.TrimFromTokenToEndOfString(" =>");
-            Global.SettingsDbFunctions.RemoveSubDomainMapping(subdomainReplacement);
+            string oldSubDomain = subDomainMappingList.SelectedValue.TrimFromTokenToEndOfString(" =>");
+            Global.SettingsDbFunctions.RemoveSubDomainMapping(oldSubDomain);
             LoadSubDomainMappingDetails();
         }
     }
