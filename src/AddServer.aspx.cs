@@ -45,7 +45,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 Session.Add("AdminLoginServerId", restLoginAttempt.ServerName);
                 Session.Add("AdminLoginUser", textUsername.Text);
 
-                //d) -- Save the server connection info here, because it successfully logged in.
+                //Save the server connection info here, because it successfully logged in.
                 Global.SettingsDbFunctions.AddServerLoginInfo(textServername.Text, textUsername.Text, 20532,
                     textPassword.Text, false, "", "", false);
 

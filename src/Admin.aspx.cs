@@ -27,8 +27,8 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 CheckBoxUseHostIpAddress.Checked = Global.SettingsDbFunctions.GetProperty<bool>("Settings", "UseServerIpAddress");
                 CheckBoxEnableDebug.Checked = Global.SettingsDbFunctions.GetProperty<bool>("Settings", "EnableDebug");
                 CheckBoxEnableSmartCacheRouting.Checked = Global.SettingsDbFunctions.GetProperty<bool>("Settings", "EnableSmartClusterRouting");
-                DropDownListClusterDataRefreshInterval.Text = ((double)Global.ClusterFunctions.GetClusterDataRefreshTimerMs() / 1000 / 60).ToString();
-                DropDownListClusterRebuildInterval.Text =((double)Global.ClusterFunctions.GetClusterRebuildTimerMs() / 1000 / 60 / 60).ToString();
+                DropDownListClusterDataRefreshInterval.Text = (Global.ClusterFunctions.GetClusterDataRefreshTimerMs() / 1000 / 60).ToString();
+                DropDownListClusterRebuildInterval.Text =(Global.ClusterFunctions.GetClusterRebuildTimerMs() / 1000 / 60 / 60).ToString();
                 LabelCachedUsers.Text = UserCache.GetCacheCount.ToString();
 
                 DropDownListClusterDataRefreshInterval.Enabled = CheckBoxEnableSmartCacheRouting.Checked;

@@ -33,7 +33,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
 
             Log.Info("Admin login attempt for user=" + textUsername.Text);
 
-            //b) -- remove the session variables first, in case the login fails and they are in a strange state.
+            //remove the session variables first, in case the login fails and they are in a strange state.
             if (Session["AdminLoginServerId"] != null) {
                 try {
                     Session.Remove("AdminLoginServerId");
@@ -44,7 +44,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 }
             }
 
-            //c) -- now attempt to login via Rest as an admin.
+            //now attempt to login via Rest as an admin.
             string failReason;
             if (Global.ReferenceServerFunctions.AuthenticateAgainstConnectionAsAnAdministrator(textUsername.Text,
                 textPassword.Text, textServername.Text, out failReason)) {

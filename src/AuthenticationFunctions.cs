@@ -187,8 +187,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
                 return AuthenticationResults.Authenticated;
             }
 
-            var newValue = pJsessionId + "; SameSite=Lax";
-            var cookie2 = new HttpCookie("JSESSIONID", newValue)
+            var cookie2 = new HttpCookie("JSESSIONID", pJsessionId + "; SameSite=Lax")
             {
                 Domain = "." + _cookieDomain,
                 Secure = true,

@@ -60,7 +60,7 @@ namespace Calranex.UnityConnection.ClientWebRedirector
         public override string ToString()
         {
             //dump the cluster info - focus on the location object which is a constant between the two source objects
-            var returnValue = string.Format("Cluster for location:" + LocationObjectId);
+            var returnValue = "Cluster for location:" + LocationObjectId;
 
             //dump the servers - which are variable
             foreach (var t in Servers)

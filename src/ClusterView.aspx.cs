@@ -43,8 +43,6 @@ namespace Calranex.UnityConnection.ClientWebRedirector
             Global.ClusterFunctions.UpdateClusterServerStates();
 
             LoadClusterDetails();
-
-            return;
         }
     }
 }
